@@ -69,8 +69,8 @@ namespace BrivaTix.Core.Api.Client
         public async Task<int> ExecuteCountAsync(CancellationToken cancellationToken = default(CancellationToken))
         {
             var countMethod = TypeHelper.GetMethod(
-                methodName: nameof(Queryable.Count),
-                genericArguments: 0
+                name: nameof(Queryable.Count),
+                parameterCount: 0
             );
             var countedMethod = countMethod.MakeGenericMethod(typeof(TDoc));
 

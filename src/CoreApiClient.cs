@@ -64,9 +64,7 @@ namespace BrivaTix.Core.Api.Client
                 QueryOptions = options.QueryOptions ?? new CoreApiQueryOptions()
             };
             
-            // The client factory passed in is not used here, so this path never takes the injected
-            // factory.
-            _httpClient = new HttpApiClientBase(hcOptions, oauth, null);
+            _httpClient = new HttpApiClientBase(hcOptions, oauth, clientFactory);
 
             Initialize();
         }
@@ -142,7 +140,7 @@ namespace BrivaTix.Core.Api.Client
             // Posts with no body and relies on the shared client's factory; any non-success status
             // returns false instead of throwing.
             var res = await _httpClient._clientFactory.CreateClient()
-                .PostAsync($"{_httpClient.UrlPrefix}/refresh-data", null);
+                .PostAsync(new Uri(new Uri(_httpClient._options.ApiBasePath), $"{_httpClient.UrlPrefix}/refresh-data"), null);
 
             if (res.IsSuccessStatusCode)
                 return true;

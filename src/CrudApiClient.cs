@@ -152,12 +152,12 @@ namespace BrivaTix.Core.Api.Client
 
         public Task<Result<TRead>> UpdateAsync(string uid, TWrite payload, CancellationToken cancellationToken = default(CancellationToken))
         {
-            return base.PatchAsync<TWrite, Result<TRead>>("/" + WebUtility.UrlEncode(uid.ToString()), payload, null, cancellationToken);
+            return base.PatchAsync<TWrite, Result<TRead>>(WebUtility.UrlEncode(uid.ToString()), payload, null, cancellationToken);
         }
 
         public Task<Result<TRead>> RemoveAsync(string uid, CancellationToken cancellationToken = default(CancellationToken))
         {
-            return base.DeleteAsync<TWrite, Result<TRead>>("/" + WebUtility.UrlEncode(uid.ToString()), null, cancellationToken);
+            return base.DeleteAsync<TWrite, Result<TRead>>(WebUtility.UrlEncode(uid.ToString()), null, cancellationToken);
         }
     }
 }

@@ -10,6 +10,7 @@ namespace BrivaTix.Core.Api.Client
     /// Non-generic view of a list response, so code without the element type can add, read and
     /// count items.
     /// </summary>
+    [System.Runtime.Serialization.DataContract]
     public abstract class ResultList {
         public abstract void AddData(System.Collections.IEnumerable data);
 

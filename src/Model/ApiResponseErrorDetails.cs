@@ -1,0 +1,8 @@
+namespace BrivaTix.Core.Api.Client.Model
+{
+    public class ApiResponseErrorDetails
+    {
+        public ApiResponseErrorCode Code { get; set; }
+        public string Message { get; set; }
+    }
+}
