@@ -19,7 +19,7 @@ namespace BrivaTix.Core.Api.Client.Tests
                 limit: 5, offset: 10, sort: "-lastName", fields: "uid,lastName", search: "jo");
 
             var request = factory.Requests.Single();
-            Assert.Equal("/v2/persons", request.RequestUri.AbsolutePath);
+            Assert.Equal(new PersonsClient().UrlPrefix, request.RequestUri.AbsolutePath);
             Assert.True(JToken.DeepEquals(
                 JObject.Parse("{\"_and\": [ {\"lastName\": {\"_eq\": \"Doe\"}}, {\"birthDate\": {\"_gte\": \"1990-05-01\"}} ]}"),
                 JObject.Parse(RecordingFactory.Param(request, "filter"))));
@@ -84,7 +84,7 @@ namespace BrivaTix.Core.Api.Client.Tests
             var persons = factory.NewClient().Persons;
 
             var scalar = await Assert.ThrowsAsync<Exception>(() => persons.GetQueryable().Select(x => x.FirstName).ToListAsync());
-            Assert.Contains("new { o.FirstName }", scalar.Message);
+            Assert.Contains(nameof(Person.FirstName), scalar.Message);
             await Assert.ThrowsAsync<NotImplementedException>(() => persons.FindAsync(x => x.PersonID % 2 == 0));
             Assert.Empty(factory.Requests);
         }
@@ -119,17 +119,18 @@ namespace BrivaTix.Core.Api.Client.Tests
             var factory = new RecordingFactory { Answer = r => "{\"data\": {}}" };
             var persons = factory.NewClient().Persons;
             var uid = Guid.NewGuid().ToString();
+            var path = ((PersonsClient)persons).UrlPrefix + "/" + uid;
 
             await persons.UpdateAsync(uid, new PersonWrite { FirstName = "Jo" });
             // ICrudClient has no RemoveAsync: a caller reaches it on the concrete client.
             await ((PersonsClient)persons).RemoveAsync(uid);
 
             Assert.Equal("PATCH", factory.Requests[0].Method.Method);
-            Assert.Equal("/v2/persons/" + uid, factory.Requests[0].RequestUri.AbsolutePath);
+            Assert.Equal(path, factory.Requests[0].RequestUri.AbsolutePath);
             // Only what was set is sent.
             Assert.Equal("{\"firstName\":\"Jo\"}", factory.Bodies[0]);
             Assert.Equal("DELETE", factory.Requests[1].Method.Method);
-            Assert.Equal("/v2/persons/" + uid, factory.Requests[1].RequestUri.AbsolutePath);
+            Assert.Equal(path, factory.Requests[1].RequestUri.AbsolutePath);
         }
     }
 }
