@@ -235,7 +235,10 @@ namespace CoreApiEmulator
             var options = ParseJson(query["options"], "options") as JsonObject;
             var includeInactive = (options?["IncludeInactive"] as JsonArray)?.Select(n => (string)n).ToArray() ?? Array.Empty<string>();
             if (Expiring.Contains(collection) && !includeInactive.Contains(collection))
-                matches = matches.Where(r => !(Compare(r["validTo"], JsonValue.Create(DateTime.UtcNow.ToString("O"))) < 0));
+            {
+                var now = JsonValue.Create(DateTime.UtcNow.ToString("O"));
+                matches = matches.Where(r => !(Compare(r["validTo"], now) < 0));
+            }
             if (collection == "orgs" && !includeInactive.Contains("orgs"))
                 matches = matches.Where(r => (string)r["activeStatus"] != "Inactive");
             if (collection == "persons" && options?["IncludePersonsWithoutChurchAffiliation"]?.GetValue<bool>() != true)
@@ -379,13 +382,13 @@ namespace CoreApiEmulator
                 return a.GetValue<double>().CompareTo(b.GetValue<double>());
             if (Text(a) is not string x || Text(b) is not string y)
                 return null;
-            if (IsDate(x) && IsDate(y))
-                return DateTime.Parse(x, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal)
-                    .CompareTo(DateTime.Parse(y, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal));
-            return string.CompareOrdinal(x, y);
+            return IsDate(x) && IsDate(y) ? Date(x).CompareTo(Date(y)) : string.CompareOrdinal(x, y);
         }
 
         static bool IsDate(string text) => Regex.IsMatch(text, @"^\d{4}-\d{2}-\d{2}");
+
+        static DateTime Date(string text) =>
+            DateTime.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal);
 
         static int NullsFirst(JsonNode a, JsonNode b) => (a != null).CompareTo(b != null);
 
