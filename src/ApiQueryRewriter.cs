@@ -150,6 +150,13 @@ namespace BrivaTix.Core.Api.Client
             left = TransformOperand(b.Left);
             right = TransformOperand(b.Right);
 
+            // C# compiles x.Type == OrgType.Church to Convert(x.Type) == 1. The number is turned
+            // back into the field's enum, so it goes out as the enum's text like any enum constant.
+            var enumType = b.Left is UnaryExpression { NodeType: ExpressionType.Convert } convert
+                ? Nullable.GetUnderlyingType(convert.Operand.Type) ?? convert.Operand.Type : null;
+            if (enumType != null && enumType.IsEnum && ExpressionHelper.PartialEval(b.Right) is ConstantExpression { Value: { } number })
+                right = TransformOperand(Expression.Constant(Enum.ToObject(enumType, number)));
+
             if (join)
             {
                 ret = "{" + "\"" + op + "\":" + " [ " + left + ", " + right + " ] }";
@@ -238,9 +245,9 @@ namespace BrivaTix.Core.Api.Client
                                 }
 
                                 // The first entry's runtime type decides quoting for the whole
-                                // list. { "a", "b" } gives ["a","b"], while { 1, 2 } gives [1,2]
-                                // from each entry's ToString.
-                                if (singleValues[0].GetType() == typeof(string) || singleValues[0].GetType() == typeof(Guid))
+                                // list. { "a", "b" } and enums give ["a","b"], while { 1, 2 } gives
+                                // [1,2] from each entry's ToString.
+                                if (singleValues[0].GetType() == typeof(string) || singleValues[0].GetType() == typeof(Guid) || singleValues[0].GetType().IsEnum)
                                 {
                                     return "{\"" + field + "\": { \"_in\": [" +
                                            string.Join(",", singleValues.Select(v => JsonConvert.ToString(v.ToString()))) +

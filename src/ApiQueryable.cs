@@ -49,9 +49,7 @@ namespace BrivaTix.Core.Api.Client
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            // The non-generic path asks the provider for an IEnumerable instead of a ResultList.
-            var query = Provider.Execute<IEnumerable>(Expression);
-            return (query ?? new TDoc[0]).GetEnumerator();
+            return GetEnumerator();
         }
 
         public async Task<IEnumerable<TDoc>> ExecuteAsync(CancellationToken cancellationToken = default(CancellationToken))

@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -71,10 +73,17 @@ namespace BrivaTix.Core.Api.Client.Tests
 
             var page = await _client.Persons.FindAsync(x => x.BirthDate > new DateTime(1900, 1, 1),
                 limit: 2, offset: 1, sort: "-birthDate", fields: "uid,birthDate", search: "@");
+            var orgs = (await _client.Orgs.GetAllAsync()).Data;
+            var kinds = new[] { OrgType.Church, OrgType.Org };
+            var churches = await _client.Orgs.FindAsync(x => x.Type == OrgType.Church);
+            var ofKinds = await _client.Orgs.FindAsync(x => kinds.Contains(x.Type));
 
             Assert.Equal(all.Count, page.Meta.Total);
             Assert.Equal(all.Skip(1).Take(2).Select(x => x.Uid), page.Data.Select(x => x.Uid));
             Assert.All(page.Data, x => Assert.Null(x.FirstName));
+            Assert.True(churches.Data.Count > 1);
+            Assert.Equal(orgs.Where(x => x.Type == OrgType.Church).Select(x => x.Uid), churches.Data.Select(x => x.Uid));
+            Assert.Equal(orgs.Where(x => kinds.Contains(x.Type)).Select(x => x.Uid), ofKinds.Data.Select(x => x.Uid));
         }
 
         [Fact]
@@ -92,6 +101,9 @@ namespace BrivaTix.Core.Api.Client.Tests
             var persons = _client.Persons;
             var byId = persons.GetQueryable().OrderBy(x => x.PersonID).ToList();
             var sample = byId[1];
+            var untyped = new List<Person>();
+            foreach (object o in (IEnumerable)persons.GetQueryable().OrderBy(x => x.PersonID))
+                untyped.Add((Person)o);
 
             var projected = await persons.GetQueryable()
                 .Where(x => x.LastName == sample.LastName)
@@ -106,6 +118,7 @@ namespace BrivaTix.Core.Api.Client.Tests
             var withOrgs = await _client.Affiliations.GetQueryable().Include(x => x.Org).ToListAsync();
 
             Assert.True(byId.Count > 2);
+            Assert.Equal(byId.Select(x => x.Uid), untyped.Select(x => x.Uid));
             Assert.True(projected.Count > 1);
             Assert.Equal(projected.Select(x => x.FirstName).OrderByDescending(n => n, StringComparer.Ordinal), projected.Select(x => x.FirstName));
             Assert.Contains(projected, x => x.FirstName == sample.FirstName && x.Born == sample.BirthDate);
@@ -209,9 +222,13 @@ namespace BrivaTix.Core.Api.Client.Tests
 
             var persons = await services.GetRequiredService<IPersonsClient>().GetAllAsync();
             var orgs = await services.GetRequiredService<ICoreApiClient>().Orgs.GetAllAsync();
+            var groups = await services.GetRequiredService<IGroupsClient>().GetAllAsync();
 
             Assert.True(persons.Data.Count > 1);
             Assert.True(orgs.Data.Count > 1);
+            Assert.True(groups.Data.Count > 1);
+            Assert.NotNull(services.GetRequiredService<IRolesClient>());
+            Assert.NotNull(services.GetRequiredService<IRoleAssignmentsClient>());
         }
 
         /// <summary>

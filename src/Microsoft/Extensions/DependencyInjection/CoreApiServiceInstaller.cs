@@ -30,6 +30,9 @@ namespace Microsoft.Extensions.DependencyInjection
             services.AddTransient<IAffiliationsClient>(x => x.GetRequiredService<ICoreApiClient>().Affiliations);
             services.AddTransient<IConsentsClient>(x => x.GetRequiredService<ICoreApiClient>().Consents);
             services.AddTransient<IOrgsClient>(x => x.GetRequiredService<ICoreApiClient>().Orgs);
+            services.AddTransient<IRolesClient>(x => x.GetRequiredService<ICoreApiClient>().Roles);
+            services.AddTransient<IRoleAssignmentsClient>(x => x.GetRequiredService<ICoreApiClient>().RoleAssignments);
+            services.AddTransient<IGroupsClient>(x => x.GetRequiredService<ICoreApiClient>().Groups);
 
             return services;
         }
