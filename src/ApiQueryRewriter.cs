@@ -148,14 +148,14 @@ namespace BrivaTix.Core.Api.Client
             }
 
             left = TransformOperand(b.Left);
-            right = TransformOperand(b.Right);
 
             // C# compiles x.Type == OrgType.Church to Convert(x.Type) == 1. The number is turned
             // back into the field's enum, so it goes out as the enum's text like any enum constant.
             var enumType = b.Left is UnaryExpression { NodeType: ExpressionType.Convert } convert
                 ? Nullable.GetUnderlyingType(convert.Operand.Type) ?? convert.Operand.Type : null;
-            if (enumType != null && enumType.IsEnum && ExpressionHelper.PartialEval(b.Right) is ConstantExpression { Value: { } number })
-                right = TransformOperand(Expression.Constant(Enum.ToObject(enumType, number)));
+            right = enumType != null && enumType.IsEnum && ExpressionHelper.PartialEval(b.Right) is ConstantExpression { Value: { } number }
+                ? TransformOperand(Expression.Constant(Enum.ToObject(enumType, number)))
+                : TransformOperand(b.Right);
 
             if (join)
             {
