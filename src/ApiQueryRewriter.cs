@@ -210,6 +210,11 @@ namespace BrivaTix.Core.Api.Client
                     return "{\"" + endsWithProp + "\": { \"_ends_with\": " + JsonConvert.ToString(endsWithValue) + " }}";
                     
                 case "Contains":
+                    // C# 14 binds array.Contains(x.Field) to MemoryExtensions.Contains(op_Implicit(array),
+                    // x.Field[, comparer]). It is read as Enumerable.Contains(array, x.Field).
+                    if (e.Method.DeclaringType == typeof(MemoryExtensions) && e.Arguments[0] is MethodCallExpression { Method.Name: "op_Implicit" } span)
+                        e = Expression.Call(typeof(Enumerable), method, e.Method.GetGenericArguments(), span.Arguments[0], e.Arguments[1]);
+
                     // handle: prop.Contains("value")
                     if (e.Object is MemberExpression && e.Object.Type == typeof(string)
                         && e.Arguments.Count == 1 && e.Arguments[0] is ConstantExpression)
@@ -741,11 +746,11 @@ namespace BrivaTix.Core.Api.Client
 
         /// <summary>
         /// Only nodes without the lambda parameter can run locally; anything that touches it must
-        /// stay in the tree.
+        /// stay in the tree. A by-ref-like value such as a span cannot be boxed, so it stays too.
         /// </summary>
         private static bool CanBeEvaluatedLocally(Expression expression)
         {
-            return expression.NodeType != ExpressionType.Parameter;
+            return expression.NodeType != ExpressionType.Parameter && !expression.Type.IsByRefLike;
         }
 
         /// <summary>
