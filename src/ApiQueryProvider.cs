@@ -70,9 +70,9 @@ namespace BrivaTix.Core.Api.Client
                 ApiQueryBuilder queryBuilder = rewriter.GetQueryBuilder();
                 string url = _urlPrefix + queryBuilder.ToRequestQuery();
 
-                // TResult must be a generic type here; a non-generic one makes
-                // GetGenericTypeDefinition throw.
-                if (typeof(TResult).GetGenericTypeDefinition() == typeof(Result<>))
+                // A non-generic TResult, such as a document, a scalar or object, goes to the last
+                // branch.
+                if (typeof(TResult).IsGenericType && typeof(TResult).GetGenericTypeDefinition() == typeof(Result<>))
                 {
                     if (queryBuilder.Selector == null)
                         // return result as is
@@ -92,7 +92,7 @@ namespace BrivaTix.Core.Api.Client
                         return (TResult)residatlt;
                     }
                 }
-                else if (typeof(TResult).GetGenericTypeDefinition() == typeof(ResultList<>))
+                else if (typeof(TResult).IsGenericType && typeof(TResult).GetGenericTypeDefinition() == typeof(ResultList<>))
                 {
                     // Perform batched query
                     return await PerformBatchedQuery<TResult>(queryBuilder, cancellationToken).ConfigureAwait(false);

@@ -54,14 +54,18 @@ namespace BrivaTix.Core.Api.Client
             if (expression == null)
                 return expression;
 
-            if (expression is LambdaExpression l)
+            if (expression is LambdaExpression)
             {
-                // The folded lambda is what base.Visit walks later. The filter added below is
-                // built from the body as written.
+                // The folded lambda is what base.Visit walks later, and the filter added below is
+                // built from its body, so captured locals are constants there.
                 expression = (LambdaExpression)ExpressionHelper.PartialEval(expression);
-                if (l.Body is MethodCallExpression m)
+                if (((LambdaExpression)expression).Body is MethodCallExpression m)
                 {
                     QueryBuilder.Filters.Add(TransformMethodCallExpression(m));
+                }
+                else if (((LambdaExpression)expression).Body is MemberExpression member)
+                {
+                    QueryBuilder.Filters.Add(TransformCondition(member));
                 }
             }
 
@@ -147,7 +151,7 @@ namespace BrivaTix.Core.Api.Client
                     throw new NotImplementedException(string.Format("Operator '{0}' is not supported.", b.NodeType));
             }
 
-            left = TransformOperand(b.Left);
+            left = join ? TransformCondition(b.Left) : TransformOperand(b.Left);
 
             // C# compiles x.Type == OrgType.Church to Convert(x.Type) == 1. The number is turned
             // back into the field's enum, so it goes out as the enum's text like any enum constant.
@@ -155,7 +159,7 @@ namespace BrivaTix.Core.Api.Client
                 ? Nullable.GetUnderlyingType(convert.Operand.Type) ?? convert.Operand.Type : null;
             right = enumType != null && enumType.IsEnum && ExpressionHelper.PartialEval(b.Right) is ConstantExpression { Value: { } number }
                 ? TransformOperand(Expression.Constant(Enum.ToObject(enumType, number)))
-                : TransformOperand(b.Right);
+                : join ? TransformCondition(b.Right) : TransformOperand(b.Right);
 
             if (join)
             {
@@ -214,6 +218,9 @@ namespace BrivaTix.Core.Api.Client
                     // x.Field[, comparer]). It is read as Enumerable.Contains(array, x.Field).
                     if (e.Method.DeclaringType == typeof(MemoryExtensions) && e.Arguments[0] is MethodCallExpression { Method.Name: "op_Implicit" } span)
                         e = Expression.Call(typeof(Enumerable), method, e.Method.GetGenericArguments(), span.Arguments[0], e.Arguments[1]);
+                    // A collection's own Contains, as in list.Contains(x.Field), is read the same way.
+                    if (e.Object != null && e.Object.Type != typeof(string) && e.Arguments.Count == 1)
+                        e = Expression.Call(typeof(Enumerable), method, new[] { e.Method.GetParameters()[0].ParameterType }, e.Object, e.Arguments[0]);
 
                     // handle: prop.Contains("value")
                     if (e.Object is MemberExpression && e.Object.Type == typeof(string)
@@ -222,7 +229,7 @@ namespace BrivaTix.Core.Api.Client
                         var containsStringProperty = TransformOperand(e.Object);
                         var containsStringValue = TransformOperand(e.Arguments[0]);
 
-                        if (containsStringValue != null)
+                        if (((ConstantExpression)e.Arguments[0]).Value != null)
                         {
                             return "{\"" + containsStringProperty + "\": { \"_contains\": " + containsStringValue + " }}";
                         
@@ -250,8 +257,8 @@ namespace BrivaTix.Core.Api.Client
                                 }
 
                                 // The first entry's runtime type decides quoting for the whole
-                                // list. { "a", "b" } and enums give ["a","b"], while { 1, 2 } gives
-                                // [1,2] from each entry's ToString.
+                                // list. { "a", "b" } and enums give ["a","b"]; other entries are
+                                // written as constants of their type are, so { 1, 2 } gives [1,2].
                                 if (singleValues[0].GetType() == typeof(string) || singleValues[0].GetType() == typeof(Guid) || singleValues[0].GetType().IsEnum)
                                 {
                                     return "{\"" + field + "\": { \"_in\": [" +
@@ -259,7 +266,7 @@ namespace BrivaTix.Core.Api.Client
                                            "] }}";
                                 }
 
-                                return "{\"" + field + "\": { \"_in\": [" + string.Join(",", singleValues) + "] }}";
+                                return "{\"" + field + "\": { \"_in\": [" + string.Join(",", singleValues.Select(v => TransformOperand(Expression.Constant(v)))) + "] }}";
                             }
                         }
                     }
@@ -305,7 +312,7 @@ namespace BrivaTix.Core.Api.Client
                     // Queryable passes the predicate as a Quote node that wraps the lambda.
                     if( e.Arguments[1] is UnaryExpression unaryExp && unaryExp.Operand is LambdaExpression lambda)
                     {
-                        var where = TransformOperand(lambda.Body);
+                        var where = TransformCondition(lambda.Body);
                         QueryBuilder.Filters.Add(where);
                         return where;
                     }
@@ -411,7 +418,8 @@ namespace BrivaTix.Core.Api.Client
 
                 case "Count":
                 case "LongCount":
-                    Visit(e.Arguments[0]);
+                    // Count(predicate) filters as Where(predicate) does.
+                    Visit(e.Arguments.Count == 2 ? Expression.Call(typeof(Queryable), nameof(Queryable.Where), e.Method.GetGenericArguments(), e.Arguments[0], e.Arguments[1]) : e.Arguments[0]);
                     var agg = "count";
                     // Count and LongCount both map to the single "count" aggregate.
                     QueryBuilder.AggregateFunction = agg;
@@ -556,6 +564,15 @@ namespace BrivaTix.Core.Api.Client
             }
         }
 
+        /// <summary>
+        /// A condition that is a bare boolean member, as in x.IsActive &amp;&amp; ..., is compared
+        /// with true; any other condition is translated as it is.
+        /// </summary>
+        protected string TransformCondition(Expression e)
+        {
+            return TransformOperand(e is MemberExpression && (e.Type == typeof(bool) || e.Type == typeof(bool?)) ? Expression.Equal(e, Expression.Constant(true, e.Type)) : e);
+        }
+
         protected string TransformOperand(Expression e)
         {
             // Folding first turns captured locals and other parameter-free parts into constants.
@@ -656,6 +673,8 @@ namespace BrivaTix.Core.Api.Client
                             
                             if (constantExpression.Type == typeof(int) ||
                                 constantExpression.Type == typeof(int?) ||
+                                constantExpression.Type == typeof(long) ||
+                                constantExpression.Type == typeof(long?) ||
                                 constantExpression.Type == typeof(double) ||
                                 constantExpression.Type == typeof(double?) ||
                                 constantExpression.Type == typeof(float) ||

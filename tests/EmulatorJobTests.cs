@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using BrivaTix.Core.Api.Client.Model;
 using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace BrivaTix.Core.Api.Client.Tests
@@ -77,6 +78,10 @@ namespace BrivaTix.Core.Api.Client.Tests
             var kinds = new[] { OrgType.Church, OrgType.Org };
             var churches = await _client.Orgs.FindAsync(x => x.Type == OrgType.Church);
             var ofKinds = await _client.Orgs.FindAsync(x => kinds.Contains(x.Type));
+            long fromId = all.Min(x => x.PersonID) + 1;
+            var fromIdOn = await _client.Persons.FindAsync(x => x.PersonID >= fromId);
+            var prefix = all[0].FirstName.Substring(0, 2);
+            var prefixed = await _client.Persons.FindAsync(x => x.FirstName.StartsWith(prefix));
 
             Assert.Equal(all.Count, page.Meta.Total);
             Assert.Equal(all.Skip(1).Take(2).Select(x => x.Uid), page.Data.Select(x => x.Uid));
@@ -84,6 +89,8 @@ namespace BrivaTix.Core.Api.Client.Tests
             Assert.True(churches.Data.Count > 1);
             Assert.Equal(orgs.Where(x => x.Type == OrgType.Church).Select(x => x.Uid), churches.Data.Select(x => x.Uid));
             Assert.Equal(orgs.Where(x => kinds.Contains(x.Type)).Select(x => x.Uid), ofKinds.Data.Select(x => x.Uid));
+            Assert.Equal(all.Count - 1, fromIdOn.Data.Count);
+            Assert.Equal(all.Where(x => x.FirstName.StartsWith(prefix)).Select(x => x.Uid).OrderBy(u => u), prefixed.Data.Select(x => x.Uid).OrderBy(u => u));
         }
 
         [Fact]
@@ -116,6 +123,10 @@ namespace BrivaTix.Core.Api.Client.Tests
             var first = await persons.GetQueryable(x => x.PersonID == sample.PersonID).FirstOrDefaultAsync();
             var count = await persons.GetQueryable(x => x.LastName == sample.LastName).CountAsync();
             var withOrgs = await _client.Affiliations.GetQueryable().Include(x => x.Org).ToListAsync();
+            var names = new List<string> { byId[0].FirstName, sample.FirstName };
+            var named = persons.GetQueryable(x => names.Contains(x.FirstName)).ToList();
+            var everyone = persons.GetQueryable();
+            var raw = (JObject)everyone.Provider.Execute(everyone.Expression);
 
             Assert.True(byId.Count > 2);
             Assert.Equal(byId.Select(x => x.Uid), untyped.Select(x => x.Uid));
@@ -127,6 +138,8 @@ namespace BrivaTix.Core.Api.Client.Tests
             Assert.Equal(sample.Uid, first.Uid);
             Assert.Equal(projected.Count, count);
             Assert.All(withOrgs, x => Assert.Equal(x.OrgUid, x.Org.Uid));
+            Assert.Equal(byId.Where(x => names.Contains(x.FirstName)).Select(x => x.Uid).OrderBy(u => u), named.Select(x => x.Uid).OrderBy(u => u));
+            Assert.Equal(byId.Count, (int)raw["meta"]["total"]);
         }
 
         [Fact]

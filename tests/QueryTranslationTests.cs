@@ -70,11 +70,46 @@ namespace BrivaTix.Core.Api.Client.Tests
 
             await client.Affiliations.GetQueryable().Include(x => x.Person).ToListAsync();
             var count = await client.Persons.GetQueryable(x => x.LastName == "Doe").CountAsync();
+            factory.Answer = r => "7";
+            var counted = client.Persons.GetQueryable().Count(x => x.LastName == "Doe");
 
             Assert.Equal("person", RecordingFactory.Param(factory.Requests[0], "expand"));
             Assert.Equal("count", RecordingFactory.Param(factory.Requests[1], "aggregate"));
             Assert.NotNull(RecordingFactory.Param(factory.Requests[1], "filter"));
             Assert.Equal(42, count);
+            Assert.Equal(RecordingFactory.Param(factory.Requests[1], "filter"), RecordingFactory.Param(factory.Requests[2], "filter"));
+            Assert.Equal(7, counted);
+        }
+
+        [Fact]
+        public async Task BooleanFieldsOfACallersOwnResourceBecomeFilters()
+        {
+            var factory = new RecordingFactory();
+            var flags = new FlagsClient((HttpApiClientBase)factory.NewClient().Persons);
+            var values = new[] { true };
+
+            await flags.FindAsync(x => x.Active && x.Name == "a");
+            await flags.FindAsync(x => x.Active);
+            await flags.GetQueryable(x => x.Active).Where(x => values.Contains(x.Active)).ToListAsync();
+
+            var active = JObject.Parse("{\"active\": {\"_eq\": true}}");
+            Assert.True(JToken.DeepEquals(JObject.Parse("{\"_and\": [ " + active + ", {\"name\": {\"_eq\": \"a\"}} ]}"),
+                JObject.Parse(RecordingFactory.Param(factory.Requests[0], "filter"))));
+            Assert.True(JToken.DeepEquals(active, JObject.Parse(RecordingFactory.Param(factory.Requests[1], "filter"))));
+            Assert.True(JToken.DeepEquals(JObject.Parse("{\"_and\": [ " + active + ", {\"active\": {\"_in\": [true]}} ]}"),
+                JObject.Parse(RecordingFactory.Param(factory.Requests[2], "filter"))));
+        }
+
+        public class Flagged
+        {
+            public string Name { get; set; }
+            public bool Active { get; set; }
+        }
+
+        class FlagsClient : CrudApiClient<Flagged, Flagged>
+        {
+            public FlagsClient(HttpApiClientBase client) : base(client) { }
+            public override string UrlPrefix => "/flags";
         }
 
         [Fact]
