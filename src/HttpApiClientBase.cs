@@ -274,13 +274,23 @@ namespace BrivaTix.Core.Api.Client
 
 
         /// <summary>
-        /// Ignores the client name and returns a new HttpClient on each call.
+        /// Ignores the client name and returns a new HttpClient on each call. All of them send
+        /// through one shared handler, so its pooled connections are reused instead of each client
+        /// opening its own.
         /// </summary>
         internal class TransientHttpClientFactory : IHttpClientFactory
         {
+            // Connections are renewed after a while so DNS changes are seen; no cookies are kept
+            // between the requests of different clients.
+            internal static readonly HttpMessageHandler SharedHandler = new SocketsHttpHandler
+            {
+                PooledConnectionLifetime = TimeSpan.FromMinutes(5),
+                UseCookies = false,
+            };
+
             public HttpClient CreateClient(string name)
             {
-                return new HttpClient();
+                return new HttpClient(SharedHandler, false);
             }
         }
     }

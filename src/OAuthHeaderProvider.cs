@@ -150,13 +150,14 @@ namespace BrivaTix.Core.Api.Client
         }
 
         /// <summary>
-        /// Creates a new HttpClient on every call; used only when no factory is given.
+        /// Creates a new HttpClient on every call, over the API clients' shared handler; used only
+        /// when no factory is given.
         /// </summary>
         internal class TransientHttpClientFactory : IHttpClientFactory
         {
             public HttpClient CreateClient(string name)
             {
-                return new HttpClient();
+                return new HttpClient(HttpApiClientBase.TransientHttpClientFactory.SharedHandler, false);
             }
         }
     }

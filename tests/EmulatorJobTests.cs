@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
+using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using BrivaTix.Core.Api.Client.Model;
 using Microsoft.Extensions.DependencyInjection;
@@ -31,9 +32,16 @@ namespace BrivaTix.Core.Api.Client.Tests
 
             var first = await new CoreApiClient(options, factory).Persons.GetAllAsync();
             await new CoreApiClient(options, factory).Countries.GetAllAsync();
+            // Clients built without a factory reuse pooled connections.
+            for (int i = 0; i < 20; i++)
+                await EmulatorFixture.NewClient().Countries.FindAsync(limit: 1);
+            var apiPort = new Uri(DefaultEnvironmentConfig.GetApiBasePath(CoreApiEnvironment.Emulator)).Port;
+            var open = IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
+                .Count(c => c.RemoteEndPoint.Port == apiPort && c.State == TcpState.Established);
 
             Assert.True(first.Data.Count > 1);
             Assert.Equal(1, tokenRequests);
+            Assert.True(open < 10, $"{open} connections open to the API");
         }
 
         [Fact]
