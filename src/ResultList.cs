@@ -52,7 +52,7 @@ namespace BrivaTix.Core.Api.Client
         public ResultList(List<T> data = null, Metadata meta = null) : base()
         {
             Data = data;
-            Meta = meta;
+            Meta = meta ?? new Metadata();
         }
 
         /// <summary>

@@ -148,6 +148,7 @@ namespace BrivaTix.Core.Api.Client.Tests
             Assert.All(withOrgs, x => Assert.Equal(x.OrgUid, x.Org.Uid));
             Assert.Equal(byId.Where(x => names.Contains(x.FirstName)).Select(x => x.Uid).OrderBy(u => u), named.Select(x => x.Uid).OrderBy(u => u));
             Assert.Equal(byId.Count, (int)raw["meta"]["total"]);
+            Assert.Equal(0, new ResultList<Person>(page.Data).Meta.Total);
         }
 
         [Fact]
