@@ -198,7 +198,7 @@ namespace BrivaTix.Core.Api.Client
             uri = UrlPrefix + "/" + uri;
 
             var client = await CreateClient(scope ?? _options.DefaultScope);
-            var message = JsonConvert.SerializeObject(payload, _readSerializerSettings);
+            var message = JsonConvert.SerializeObject(payload, _writeSerializerSettings);
 
             var content = new StringContent(message);
             var response = await client.PatchAsync(uri, content, cancellationToken);
