@@ -38,8 +38,8 @@ namespace BrivaTix.Core.Api.Client.Model
         {
             var sb = new StringBuilder();
             sb.Append("class CheckGroupMembershipsRequest {\n");
-            // Append(object) uses List's ToString, which gives the type name, not the Guids.
-            sb.Append("  GroupUids: ").Append(GroupUids).Append("\n");
+            // The Guids are listed, comma-separated; a null list leaves the value empty.
+            sb.Append("  GroupUids: ").Append(GroupUids == null ? null : string.Join(", ", GroupUids)).Append("\n");
             sb.Append("}\n");
             return sb.ToString();
         }
@@ -93,11 +93,12 @@ namespace BrivaTix.Core.Api.Client.Model
         {
             unchecked // Overflow is fine, just wrap
             {
-                // With a null list the hash is always 41. Otherwise it is 41 * 59 plus the list's
-                // own hash, wrapping on overflow.
+                // With a null list the hash is always 41. Otherwise each Guid in order folds in as
+                // hash * 59 + its hash, wrapping on overflow, so lists that Equals finds equal hash
+                // alike.
                 int hashCode = 41;
                 if (this.GroupUids != null)
-                    hashCode = hashCode * 59 + this.GroupUids.GetHashCode();
+                    hashCode = this.GroupUids.Aggregate(hashCode * 59, (hash, uid) => hash * 59 + uid.GetHashCode());
 
                 return hashCode;
             }
