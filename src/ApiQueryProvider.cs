@@ -88,8 +88,7 @@ namespace BrivaTix.Core.Api.Client
                         await task;
                         var result = task.GetType().GetProperty("Result").GetValue(task) as Result;
                         var data = queryBuilder.Selector.DynamicInvoke(new object[] { result.GetData() });
-                        var residatlt = Activator.CreateInstance(typeof(TResult), new object[] { data });
-                        return (TResult)residatlt;
+                        return (TResult)Activator.CreateInstance(typeof(TResult), new object[] { data });
                     }
                 }
                 else if (typeof(TResult).IsGenericType && typeof(TResult).GetGenericTypeDefinition() == typeof(ResultList<>))
@@ -142,7 +141,7 @@ namespace BrivaTix.Core.Api.Client
                     queryBuilder.Offset = originalOffset + totalRequested;
                     string url = _urlPrefix + queryBuilder.ToRequestQuery();
 
-                    ResultList mergedResultCast = null;
+                    ResultList batchResult = null;
 
                     if (transformResults)
                     {
@@ -151,20 +150,20 @@ namespace BrivaTix.Core.Api.Client
                         var task = (Task)method.Invoke(_apiClient, new object[] { url, cancellationToken });
                         await task;
 
-                        mergedResultCast = task.GetType().GetProperty("Result").GetValue(task) as ResultList;
+                        batchResult = task.GetType().GetProperty("Result").GetValue(task) as ResultList;
                     }
                     else
                     {
                         // Execute the query against the API
-                        mergedResultCast = (object)await _apiClient.GetAsync<TResult>(url, cancellationToken) as ResultList;
+                        batchResult = await _apiClient.GetAsync<TResult>(url, cancellationToken) as ResultList;
                     }
-                    mergedResult.AddData(mergedResultCast.GetData());
-                    mergedResult.Meta.Total = mergedResultCast.Meta.Total;
+                    mergedResult.AddData(batchResult.GetData());
+                    mergedResult.Meta.Total = batchResult.Meta.Total;
                     // Meta reports the caller's limit and offset, not the last batch's.
                     mergedResult.Meta.Limit = originalLimit;
                     mergedResult.Meta.Skipped = originalOffset;
 
-                    count = mergedResultCast.GetCount();
+                    count = batchResult.GetCount();
                     // Advances by the size requested, not the number returned.
                     totalRequested += batchSize;
 
