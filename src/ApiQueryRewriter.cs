@@ -34,9 +34,7 @@ namespace BrivaTix.Core.Api.Client
 
         public string RewriteQuery()
         {
-            var builder = GetQueryBuilder();
-            string query = builder.ToRequestQuery();
-            return query;
+            return GetQueryBuilder().ToRequestQuery();
 
         }
         public ApiQueryBuilder GetQueryBuilder()
@@ -466,8 +464,6 @@ namespace BrivaTix.Core.Api.Client
                 var regex = new Regex(@"""(_[a-z_]+)""\s?:");
                 var expr = TransformOperand(u.Operand);
 
-                var match = regex.Match(expr);
-
                 if (regex.IsMatch(expr))
                 {
                    
@@ -689,9 +685,7 @@ namespace BrivaTix.Core.Api.Client
                                 // Invariant culture keeps "." as the decimal separator on any
                                 // machine culture. Lowercasing turns an exponent such as 1E+20
                                 // into 1e+20.
-                                return
-                                    $"{string.Format(CultureInfo.InvariantCulture, "{0}", constantExpression.Value)}".ToLower() ??
-                                    "";
+                                return string.Format(CultureInfo.InvariantCulture, "{0}", constantExpression.Value).ToLower();
                             }
                                 
                             if (constantExpression.Type == typeof(bool) ||
@@ -699,9 +693,7 @@ namespace BrivaTix.Core.Api.Client
                             {
                                 // Boolean formatting gives "True" or "False"; lowercasing yields
                                 // the JSON literals true and false.
-                                return
-                                    $"{string.Format(CultureInfo.InvariantCulture, "{0}", constantExpression.Value)}".ToLower() ??
-                                    "";
+                                return string.Format(CultureInfo.InvariantCulture, "{0}", constantExpression.Value).ToLower();
                             }
 
                             if (constantExpression.Type == typeof(DateTime) ||
