@@ -98,14 +98,11 @@ namespace BrivaTix.Core.Api.Client
                         // a malicious auth server could use to tell the client to cache the token for too long.
 
                         var tokenContent = jsonResponse.access_token.Split('.')[1].Replace('-', '+').Replace('_', '/');
-                        int tokenContentLength = 0;
-
                         // Pads to a multiple of four, since Convert.FromBase64String rejects
                         // unpadded input.
                         while (tokenContent.Length % 4 != 0)
                         {
                             tokenContent += "=";
-                            tokenContentLength++;
                         }
 
                         // A missing exp reads as 0, which gives an expiry in the past, so the
