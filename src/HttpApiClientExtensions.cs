@@ -12,7 +12,7 @@ namespace BrivaTix.Core.Api.Client
         {
             if (client is HttpApiClientBase baseClient)
             {
-                baseClient._options.DefaultScope = (string)scope.Aggregate((c, n) => (CoreApiScope)$"{c} {n}");
+                baseClient._options.DefaultScope = scope.Aggregate((c, n) => $"{c} {n}");
             }
 
             return client;
