@@ -60,8 +60,7 @@ namespace BrivaTix.Core.Api.Client
 
         public async Task<ResultList<TDoc>> ExecuteResultListAsync(CancellationToken cancellationToken = default(CancellationToken))
         {
-            var result = await ((ApiQueryProvider)Provider).ExecuteAsync<ResultList<TDoc>>(Expression, cancellationToken).ConfigureAwait(false);
-            return result;
+            return await ((ApiQueryProvider)Provider).ExecuteAsync<ResultList<TDoc>>(Expression, cancellationToken).ConfigureAwait(false);
         }
 
         public async Task<int> ExecuteCountAsync(CancellationToken cancellationToken = default(CancellationToken))
