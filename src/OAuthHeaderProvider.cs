@@ -37,7 +37,7 @@ namespace BrivaTix.Core.Api.Client
 
         internal OAuthHeaderProvider(OAuthOptions options)
         {
-            _clientFactory = new TransientHttpClientFactory();
+            _clientFactory = new HttpApiClientBase.TransientHttpClientFactory();
             _options = options;
         }
 
@@ -143,18 +143,6 @@ namespace BrivaTix.Core.Api.Client
             {
                 // Always releases, so a failed request does not leave waiters blocked.
                 requestLock.Release();
-            }
-        }
-
-        /// <summary>
-        /// Creates a new HttpClient on every call, over the API clients' shared handler; used only
-        /// when no factory is given.
-        /// </summary>
-        internal class TransientHttpClientFactory : IHttpClientFactory
-        {
-            public HttpClient CreateClient(string name)
-            {
-                return new HttpClient(HttpApiClientBase.TransientHttpClientFactory.SharedHandler, false);
             }
         }
     }
