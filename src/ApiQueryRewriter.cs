@@ -56,12 +56,13 @@ namespace BrivaTix.Core.Api.Client
             {
                 // The folded lambda is what base.Visit walks later, and the filter added below is
                 // built from its body, so captured locals are constants there.
-                expression = (LambdaExpression)ExpressionHelper.PartialEval(expression);
-                if (((LambdaExpression)expression).Body is MethodCallExpression m)
+                var lambda = (LambdaExpression)ExpressionHelper.PartialEval(expression);
+                expression = lambda;
+                if (lambda.Body is MethodCallExpression m)
                 {
                     QueryBuilder.Filters.Add(TransformMethodCallExpression(m));
                 }
-                else if (((LambdaExpression)expression).Body is MemberExpression member)
+                else if (lambda.Body is MemberExpression member)
                 {
                     QueryBuilder.Filters.Add(TransformCondition(member));
                 }
